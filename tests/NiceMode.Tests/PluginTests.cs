@@ -31,7 +31,7 @@ namespace NiceMode.Tests
             return material;
         }
 
-        // ---- J1 load
+        // ---- load
         [Fact]
         public void AwakeBindsSettingsAndLoadsTheShippedData()
         {
@@ -44,7 +44,7 @@ namespace NiceMode.Tests
             Assert.Equal(3, Plugin.FriendLines["levelDone"].Count);
         }
 
-        // ---- J2 cheerful text
+        // ---- cheerful text
         static (StringTable hud, StringTable game) GameTables()
         {
             var tables = LocalizationSettings.StringDatabase.Tables;
@@ -83,7 +83,7 @@ namespace NiceMode.Tests
             Assert.Null(hud.GetEntry("HUD_GOAL"));
         }
 
-        // ---- J3 Best Friend
+        // ---- Best Friend
         [Fact]
         public void TruckScreenStartRenamesTheTaxmanAndRewritesKnownPools()
         {
@@ -100,7 +100,7 @@ namespace NiceMode.Tests
             Assert.Equal(new[] { "Pay up." }, page.textLines[1].textLines);
         }
 
-        // ---- J4 level mood
+        // ---- level mood
         [Fact]
         public void RunManagerAwakeGivesEveryLevelThePastelMoodOnce()
         {
@@ -122,7 +122,7 @@ namespace NiceMode.Tests
             }
         }
 
-        // ---- J5 colour grade
+        // ---- colour grade
         [Fact]
         public void PostProcessingSetupRaisesAndClampsTheGradeAndLiftsShadows()
         {
@@ -141,7 +141,7 @@ namespace NiceMode.Tests
             Assert.Equal(new Vector4(1f, 0.96f, 1f, 0.18f), grading.lift.value);
         }
 
-        // ---- J6 pastel world
+        // ---- pastel world
         [Fact]
         public void GenerateDoneMovesWorldMaterialsTowardPastelOnce()
         {
@@ -164,7 +164,7 @@ namespace NiceMode.Tests
             Assert.Equal(new Color(1f, 0f, 0f), rug.GetColor("_Color"));
         }
 
-        // ---- J7 candy monsters
+        // ---- candy monsters
         [Fact]
         public void EnemySpawnCandyCoatsItsRenderersButNotParticles()
         {
@@ -186,7 +186,7 @@ namespace NiceMode.Tests
             Assert.Equal(new Color(0.1f, 0.1f, 0.1f), smoke.GetColor("_Color"));
         }
 
-        // ---- the rules the jobs rest on
+        // ---- the rules these rest on
         [Fact]
         public void ParseHexFallsBackOnABadHex()
         {
